@@ -19,9 +19,9 @@ public class SPTokenFuncTests
 		Environment.SetEnvironmentVariable("UUP_TOKEN", tokenFile);
 	}
 
-	void SetToken(int userCount, int adminCount)
+	void SetUserPinTries(int tries)
 	{
-		File.WriteAllText(tokenFile, "0123456789ABCDEF 12345678 " + Admin + " 00000000 " + userCount + " " + adminCount + " 0");
+		File.WriteAllText(tokenFile, "0123456789ABCDEF 12345678 " + Admin + " 00000000 " + tries + " 10 0");
 	}
 
 	[Fact]
@@ -40,7 +40,7 @@ public class SPTokenFuncTests
 	[Fact]
 	public void UnblockUserPinRestoresItsTries()
 	{
-		SetToken(0, 10);
+		SetUserPinTries(0);
 		Assert.Equal("OK.", token.UnblockUserPin(Reader, Admin));
 		Assert.Equal("OK.10", token.GetUserPinCount(Reader));
 	}
@@ -56,7 +56,7 @@ public class SPTokenFuncTests
 	[Fact]
 	public void GetUserPinCount()
 	{
-		SetToken(2, 10);
+		SetUserPinTries(2);
 		Assert.Equal("OK.2", token.GetUserPinCount(Reader));
 	}
 
