@@ -71,13 +71,16 @@ public class DeleteFilesCustomAction : System.Configuration.Install.Installer
                 string certname = "GalvaDorCA.cer";
                 // The certificate file is expected in the install folder.
                 X509Certificate2 c2 = new X509Certificate2(folder + certname);
-                X509Store store = new X509Store(StoreName.Root, StoreLocation.LocalMachine);
-                store.Open(OpenFlags.ReadWrite);
-                store.Add(c2);
+                using (X509Store store = new X509Store(StoreName.Root, StoreLocation.LocalMachine))
+                {
+                    store.Open(OpenFlags.ReadWrite);
+                    store.Add(c2);
+                }
             }
         }
-        catch
+        catch (Exception e)
         {
+            throw new InstallException(e.Message, e);
         }
     }
 
