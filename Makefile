@@ -2,9 +2,9 @@
 LIB = stubs/unblockuserpin/libunblockuserpin.so
 
 build: $(LIB)
-	dotnet build 001_InActions
-	dotnet build 001_InActions/example
-	dotnet build 002_SPComComponent/example
+	dotnet build InActions
+	dotnet build InActions/example
+	dotnet build SPComComponent/example
 
 $(LIB): stubs/unblockuserpin/unblockuserpin.c
 	gcc -Wall -shared -fPIC -fexec-charset=CP1251 -o $@ $<
