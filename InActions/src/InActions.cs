@@ -36,13 +36,13 @@ public class DeleteFilesCustomAction : System.Configuration.Install.Installer
             string nativeHostName = "ru.galvador.spcom";
             string nativeClientName = "SPNMHost.exe";
             string extensionGuid = "EXTENSION_ID_PLACEHOLDER";
-            string nativeoHostFileName = nativeHostName + ".json";
+            string nativeHostFileName = nativeHostName + ".json";
             string folder = Context.Parameters["targetdir"];
             // The setup passes targetdir with one extra trailing character. After removing it the
             // folder must still end in a backslash, because file names are appended directly, e.g.
             // "C:\App\\" becomes "C:\App\".
             folder = folder.Remove(folder.Length - 1);
-            var report = folder + nativeoHostFileName;
+            var manifestPath = folder + nativeHostFileName;
             // Backslashes are doubled so the path is a valid JSON string, e.g. "C:\App\" becomes
             // "C:\\App\\".
             var folderJson = folder.Replace(@"\", @"\\");
@@ -61,7 +61,7 @@ public class DeleteFilesCustomAction : System.Configuration.Install.Installer
             };
 
             // Encoding.UTF8 writes a byte order mark before the JSON.
-            File.WriteAllLines(report, lines, Encoding.UTF8);
+            File.WriteAllLines(manifestPath, lines, Encoding.UTF8);
 
 
             // Only the exact value "1" imports the certificate. A missing parameter gives null and
@@ -70,11 +70,11 @@ public class DeleteFilesCustomAction : System.Configuration.Install.Installer
             {
                 string certname = "GalvaDorCA.cer";
                 // The certificate file is expected in the install folder.
-                X509Certificate2 c2 = new X509Certificate2(folder + certname);
+                X509Certificate2 cert = new X509Certificate2(folder + certname);
                 using (X509Store store = new X509Store(StoreName.Root, StoreLocation.LocalMachine))
                 {
                     store.Open(OpenFlags.ReadWrite);
-                    store.Add(c2);
+                    store.Add(cert);
                 }
             }
         }
@@ -91,10 +91,10 @@ public class DeleteFilesCustomAction : System.Configuration.Install.Installer
         try
         {
             // The folder holding this assembly is treated as the install folder.
-            string tempPath = Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location);
-            if (tempPath != null && Directory.Exists(tempPath))
+            string installFolder = Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location);
+            if (installFolder != null && Directory.Exists(installFolder))
             {
-                foreach (string file in Directory.GetFiles(tempPath))
+                foreach (string file in Directory.GetFiles(installFolder))
                 {
                     // Any file whose path contains this assembly's name is kept, so the running
                     // custom action is not deleted.
@@ -103,7 +103,7 @@ public class DeleteFilesCustomAction : System.Configuration.Install.Installer
                         SafeDeleteFile(file);
                     }
                 }
-                foreach (string directory in Directory.GetDirectories(tempPath))
+                foreach (string directory in Directory.GetDirectories(installFolder))
                 {
                     // Each directory is deleted recursively, and a failure on one does not stop
                     // the rest.
